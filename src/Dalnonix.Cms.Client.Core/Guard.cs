@@ -5,7 +5,7 @@ namespace Dalnonix.Cms.Problems;
 
 internal static class Guard
 {
-    public static void VerifyListOptions(ListOptions options, [CallerArgumentExpression(nameof(options))] string? paramName = null)
+    public static void VerifyListOptions(this ListOptions options, [CallerArgumentExpression(nameof(options))] string? paramName = null)
     {
         ArgumentNullException.ThrowIfNull(options, paramName);
         int pageIndex = options.PageIndex;

@@ -19,7 +19,7 @@ internal sealed class ModelValidator
         typeof(ContentPropertyDictionary),
     ];
     
-    public static void Validate(object model, IServiceProvider? serviceProvider = null, string memberPrefix = "")
+    public static void Validate(object model, IServiceProvider? serviceProvider = null, string nameOfParameter = "")
     {
         if (!TryValidate(model, out var results, serviceProvider))
         {
@@ -29,7 +29,7 @@ internal sealed class ModelValidator
             )
             {
                 Model = model,
-                Errors = ToErrors(results, memberPrefix)
+                Errors = ToErrors(results, nameOfParameter)
             };
         }
     }

@@ -1,4 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
+using System.Reflection;
 using System.Text.Encodings.Web;
 
 namespace Dalnonix.Cms.Content;
@@ -59,6 +60,18 @@ internal sealed class RequestPath
             {
                 _queryString[key] = value?.ToString() ?? "";
             }
+        }
+
+        return this;
+    }
+
+    public RequestPath WithQueryString(object options)
+    {
+        ArgumentNullException.ThrowIfNull(options);
+        foreach (var property in options.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.CanRead && p.GetIndexParameters().Length == 0))
+        {
+            var defaultValue = property.PropertyType.IsValueType ? Activator.CreateInstance(property.PropertyType) : null;
+            WithQueryString<object?>(property.Name, property.GetValue(options), defaultValue);
         }
 
         return this;
