@@ -1,5 +1,3 @@
-using System.ComponentModel.DataAnnotations;
-
 namespace Dalnonix.Cms.Preview1.Content.Models;
 
 /// <summary>
@@ -32,7 +30,6 @@ public class ContentMetadata : IContentMetadata
     public string Key { get; set; } = "";
 
     /// <inheritdoc />
-    [Required]
     public string ContentType { get; set; } = "";
 
     /// <inheritdoc />

@@ -83,7 +83,11 @@ internal static class ContentEndpoints
             lock (store)
             {
                 if (store.Find(key) is not { } item) return NotFound("content item", key);
-                if (options.Parent is not null && store.Find(options.Parent) is null) return Invalid("Parent", $"The parent '{options.Parent}' does not exist.");
+                if (options.Parent is not null && (store.Find(options.Parent) is not { } parent || PathOf(store, parent).Contains(item)))
+                {
+                    return Invalid("Parent", $"The content item cannot be copied under '{options.Parent}'.");
+                }
+
                 return Results.Ok(Copy(store, item, options.Parent ?? item.Metadata.Parent, options.DisplayName));
             }
         });
