@@ -27,19 +27,33 @@ public sealed class CatalogTests(StubFixture stub) : IDisposable
     }
 
     [Fact]
-    public async Task ConnectsThroughDependencyInjection()
+    public async Task ConnectsThroughDependencyInjectionAndReusesToken()
     {
+        var counter = new TokenRequestCounter();
         var services = new ServiceCollection();
         services.AddDalnonixCmsContentClientPreview1(options =>
         {
             options.ServiceAddress = stub.ServiceAddress;
             options.Oauth = new OauthOptions { ClientId = StubFixture.ClientId, ClientSecret = StubFixture.ClientSecret };
-        });
+        }).AddHttpMessageHandler(() => counter);
         await using var provider = services.BuildServiceProvider();
 
         var client = provider.GetRequiredService<ContentClient>();
 
         Assert.NotNull(await client.PropertyFormats.GetAsync("text", new GetPropertyFormatOptions()));
+        Assert.NotEmpty(await client.PropertyFormats.ListAsync(new ListPropertyFormatOptions()));
+        Assert.Equal(1, counter.TokenRequests);
+    }
+
+    private sealed class TokenRequestCounter : DelegatingHandler
+    {
+        public int TokenRequests { get; private set; }
+
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            TokenRequests += request.RequestUri!.AbsolutePath == "/oauth/token" ? 1 : 0;
+            return base.SendAsync(request, cancellationToken);
+        }
     }
 
     [Fact]
