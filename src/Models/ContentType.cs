@@ -14,11 +14,6 @@ public interface IContentType
     string Key { get; }
 
     /// <summary>
-    /// The display name of the content type.
-    /// </summary>
-    string? DisplayName { get; }
-
-    /// <summary>
     /// The kind of content, such as <c>page</c>, <c>component</c>, <c>folder</c> or the media kinds <c>media</c>, <c>image</c> and <c>video</c>.
     /// </summary>
     string? BaseType { get; }
@@ -37,9 +32,6 @@ public class ContentType : IContentType
     /// <inheritdoc />
     [Required, StringLength(50)]
     public string Key { get; set; } = "";
-
-    /// <inheritdoc />
-    public string? DisplayName { get; set; }
 
     /// <inheritdoc />
     public string? BaseType { get; set; }

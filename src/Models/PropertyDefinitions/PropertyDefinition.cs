@@ -22,9 +22,4 @@ public class PropertyDefinition
     /// The key of the property group that the property is shown in, if any.
     /// </summary>
     public string? Group { get; set; }
-
-    /// <summary>
-    /// The display name of the property.
-    /// </summary>
-    public string? DisplayName { get; set; }
 }

@@ -18,11 +18,6 @@ public interface IPropertyFormat
     string DataType { get; }
 
     /// <summary>
-    /// The display name of the property format.
-    /// </summary>
-    string? DisplayName { get; }
-
-    /// <summary>
     /// Whether the property format is deleted.
     /// </summary>
     bool Deleted { get; }
@@ -39,9 +34,6 @@ public class PropertyFormat : IPropertyFormat
 
     /// <inheritdoc />
     public string DataType { get; set; } = "";
-
-    /// <inheritdoc />
-    public string? DisplayName { get; set; }
 
     /// <inheritdoc />
     public bool Deleted { get; set; }
