@@ -67,8 +67,7 @@ internal sealed class ClientPackageHandler : IPackageHandler
             request.Content.Headers.ContentType = MediaTypes.EpiserverDataMediaType;
         }
 
-        var CmsRequest = CreateRequest(request);
-        var response = await _httpPipeline.ProcessAsync(CmsRequest, cancellationToken);
+        var response = await _httpPipeline.ProcessAsync(CreateRequest(request), cancellationToken);
 
         response.EnsureSuccessStatusCode();
 
